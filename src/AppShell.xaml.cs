@@ -1,0 +1,9 @@
+namespace SalaOverlayApp;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SalaOverlayApp;
+
+public partial class FinalLockPage : ContentPage
+{
+    public FinalLockPage()
+    {
+        InitializeComponent();
+    }
+}

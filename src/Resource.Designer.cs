@@ -1,0 +1,6 @@
+namespace SalaOverlayApp
+{
+    public class Resource : global::_Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}
