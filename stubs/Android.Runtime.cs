@@ -1,0 +1,7 @@
+// Substituto do host Android para rodar aqui: não é o Android.
+namespace Android.Runtime;
+
+public enum JniHandleOwnership
+{
+    DoNotTransfer = 0,
+}
