@@ -13,6 +13,7 @@ public partial class MainPage : ContentPage
 
     private bool aviso15minutosMostrado = false;
     private bool aviso5minutosMostrado = false;
+    private bool modalPorCima = false;
 
     public MainPage()
     {
@@ -74,20 +75,23 @@ public partial class MainPage : ContentPage
 
     private async Task ShowAlert(string message)
     {
+        modalPorCima = true;
         await Navigation.PushModalAsync(new AlertPage(message));
         await Task.Delay(30000);
         await Navigation.PopModalAsync();
+        modalPorCima = false;
     }
 
     private async Task ShowFinalLockScreen()
     {
+        modalPorCima = true;
         await Navigation.PushModalAsync(new FinalLockPage());
     }
 
     public string GetCountdownStatus()
     {
         if (countdownTimer != null && countdownTimer.Enabled)
-            return $"Tempo restante: {remainingTime:mm\\:ss}";
+            return $"Tempo restante: {remainingTime:hh\\:mm\\:ss}";
         else
             return "Sem contagem ativa.";
     }
@@ -95,7 +99,9 @@ public partial class MainPage : ContentPage
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
-        server?.Stop();
+        // Um aviso ou o bloqueio por cima não tira a MainPage: o servidor continua.
+        if (!modalPorCima)
+            server?.Stop();
     }
 }
 

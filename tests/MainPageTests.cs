@@ -23,7 +23,7 @@ public sealed class OrdemDoArquivo : ITestCaseOrderer
 [TestCaseOrderer("SalaOverlayApp.Tests.OrdemDoArquivo", "SalaOverlayApp.Tests")]
 public class MainPageTests : IClassFixture<AppAberto>
 {
-    private static readonly HttpClient http = new() { BaseAddress = new Uri("http://localhost:8080/") };
+    private static readonly HttpClient http = new() { BaseAddress = new Uri("http://localhost:8080/"), Timeout = TimeSpan.FromSeconds(5) };
 
     private static async Task<string> Get(string caminho, HttpStatusCode esperado = HttpStatusCode.OK)
     {
@@ -70,9 +70,9 @@ public class MainPageTests : IClassFixture<AppAberto>
     [Fact]
     public async Task ContagemDesceNoLabelENoStatus()
     {
-        await Get("start?minutos=20");
-        await EsperarTela(@"^MainPage: 00:19:5[0-8]$");
-        Assert.Matches(@"^Tempo restante: 19:5\d$", await Get("status"));
+        await Get("start?minutos=90");
+        await EsperarTela(@"^MainPage: 01:29:5[0-8]$");
+        Assert.Matches(@"^Tempo restante: 01:29:5\d$", await Get("status"));
     }
 
     [Fact]
@@ -89,5 +89,21 @@ public class MainPageTests : IClassFixture<AppAberto>
     public async Task CaminhoDesconhecidoDa404()
     {
         Assert.Equal("Comando não encontrado.", await Get("qualquer", HttpStatusCode.NotFound));
+    }
+
+    // Fica por último: o bloqueio não sai mais da tela.
+    [Fact]
+    public async Task AvisosSaemEmTrintaSegundosEOZeroBloqueia()
+    {
+        await Get("start?minutos=1");
+        await EsperarTela("^AlertPage: FALTA 15 MINUTOS DO USO DA SALA$");
+        Assert.StartsWith("Tempo restante: 00:00:5", await Get("status"));
+        await EsperarTela("^AlertPage: FALTA 5 MINUTOS! CANTE SUA ÚLTIMA MÚSICA$");
+        await Task.Delay(25000);
+        Assert.StartsWith("AlertPage", await Tela());
+        await EsperarTela("^MainPage: 00:00:[23]", 10);
+        await EsperarTela("^FinalLockPage: TEMPO ESGOTADO$", 35);
+        Assert.Equal("Sem contagem ativa.", await Get("status"));
+        Assert.Equal("Timer iniciado com 20 minutos!", await Get("start?minutos=20"));
     }
 }
