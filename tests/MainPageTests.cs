@@ -40,14 +40,13 @@ public class MainPageTests : IClassFixture<AppAberto>
         return $"{pagina.GetType().Name}: {string.Join(" | ", pagina.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text))}";
     });
 
-    private static async Task<string> EsperarTela(string padrao, int segundos = 5)
+    private static async Task EsperarTela(string padrao, int segundos = 5)
     {
         var limite = DateTime.UtcNow.AddSeconds(segundos);
         string tela;
         while (!Regex.IsMatch(tela = await Tela(), padrao) && DateTime.UtcNow < limite)
             await Task.Delay(100);
         Assert.Matches(padrao, tela);
-        return tela;
     }
 
     [Fact]
