@@ -45,10 +45,11 @@ public partial class MainPage : ContentPage
 
     private void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
-        remainingTime = remainingTime.Subtract(TimeSpan.FromSeconds(1));
-
+        // A descida acontece na thread principal, como StartCountdown; um tique do timer antigo não conta.
         MainThread.BeginInvokeOnMainThread(async () =>
         {
+            if (sender != countdownTimer) return;
+            remainingTime = remainingTime.Subtract(TimeSpan.FromSeconds(1));
             TimerLabel.Text = remainingTime.ToString(@"hh\:mm\:ss");
 
             // 🕒 Mostrar aviso 15 minutos antes
@@ -132,53 +133,61 @@ public class SimpleHttpServer
             var req = ctx.Request;
             var response = ctx.Response;
 
-            string responseString = "";
-
-            string path = req.Url.AbsolutePath.Trim('/').ToLower();
-
-            if (path == "status")
+            // Um cliente que cai antes da resposta, ou um pedido que falha, não derruba o laço: a conexão é abortada.
+            try
             {
-                responseString = mainPage.GetCountdownStatus();
-            }
-            else if (path == "start")
-            {
-                int minutos = 30; // padrão 30 minutos
+                string responseString = "";
 
-                if (req.HttpMethod == "GET" || req.HttpMethod == "POST")
+                string path = req.Url.AbsolutePath.Trim('/').ToLower();
+
+                if (path == "status")
                 {
-                    var minutosQuery = req.QueryString["minutos"] ?? req.QueryString["time"];
-                    if (!string.IsNullOrEmpty(minutosQuery) && int.TryParse(minutosQuery, out int tempo) && tempo > 0)
+                    responseString = mainPage.GetCountdownStatus();
+                }
+                else if (path == "start")
+                {
+                    int minutos = 30; // padrão 30 minutos
+
+                    if (req.HttpMethod == "GET" || req.HttpMethod == "POST")
                     {
-                        minutos = tempo;
+                        var minutosQuery = req.QueryString["minutos"] ?? req.QueryString["time"];
+                        if (!string.IsNullOrEmpty(minutosQuery) && int.TryParse(minutosQuery, out int tempo) && tempo > 0)
+                        {
+                            minutos = tempo;
+                        }
                     }
+
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        mainPage.StartCountdown(TimeSpan.FromMinutes(minutos));
+                    });
+
+                    responseString = $"Timer iniciado com {minutos} minutos!";
+                }
+                else if (path == "stop")
+                {
+                    MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        mainPage.StopCountdown();
+                    });
+                    responseString = "Timer parado!";
+                }
+                else
+                {
+                    response.StatusCode = 404;
+                    responseString = "Comando não encontrado.";
                 }
 
-                MainThread.BeginInvokeOnMainThread(() =>
-                {
-                    mainPage.StartCountdown(TimeSpan.FromMinutes(minutos));
-                });
-
-                responseString = $"Timer iniciado com {minutos} minutos!";
+                var buffer = Encoding.UTF8.GetBytes(responseString);
+                response.ContentType = "text/plain";
+                response.ContentLength64 = buffer.Length;
+                await response.OutputStream.WriteAsync(buffer, 0, buffer.Length);
+                response.Close();
             }
-            else if (path == "stop")
+            catch (Exception)
             {
-                MainThread.BeginInvokeOnMainThread(() =>
-                {
-                    mainPage.StopCountdown();
-                });
-                responseString = "Timer parado!";
+                response.Abort();
             }
-            else
-            {
-                response.StatusCode = 404;
-                responseString = "Comando não encontrado.";
-            }
-
-            var buffer = Encoding.UTF8.GetBytes(responseString);
-            response.ContentType = "text/plain";
-            response.ContentLength64 = buffer.Length;
-            await response.OutputStream.WriteAsync(buffer, 0, buffer.Length);
-            response.Close();
         }
     }
 

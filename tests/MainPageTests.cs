@@ -90,6 +90,18 @@ public class MainPageTests : IClassFixture<AppAberto>
         Assert.Equal("Comando não encontrado.", await Get("qualquer", HttpStatusCode.NotFound));
     }
 
+    [Fact]
+    public async Task ClienteQueCaiAntesDaRespostaNaoDerrubaOServidor()
+    {
+        using (var cliente = new System.Net.Sockets.TcpClient("localhost", 8080))
+        {
+            cliente.LingerState = new System.Net.Sockets.LingerOption(true, 0);
+            await cliente.GetStream().WriteAsync("GET /status HTTP/1.1\r\nHost: localhost\r\n\r\n"u8.ToArray());
+        }
+        await Task.Delay(500);
+        Assert.Equal("Sem contagem ativa.", await Get("status"));
+    }
+
     // Fica por último: o bloqueio não sai mais da tela.
     [Fact]
     public async Task AvisosSaemEmTrintaSegundosEOZeroBloqueia()
