@@ -2,7 +2,6 @@ using Android.App;
 using Android.Runtime;
 using Microsoft.Maui;
 using Microsoft.Maui.Hosting;
-using SalaOverlayApp;
 
 namespace SalaOverlayApp
 {
